@@ -125,6 +125,7 @@ namespace CookieTruck
                 wheelConfig. frontRight右前.brakeTorque = brakeForce刹车;
                 wheelConfig. rearLeft左后.brakeTorque = brakeForce刹车;
                 wheelConfig. rearRight右后.brakeTorque = brakeForce刹车;
+                isBraking = true;
             }
             else
             {
@@ -132,6 +133,7 @@ namespace CookieTruck
                 wheelConfig. frontRight右前.brakeTorque = 0;
                 wheelConfig. rearLeft左后.brakeTorque = 0;
                 wheelConfig. rearRight右后.brakeTorque = 0;
+                isBraking = false;
             }
         }
 
@@ -172,8 +174,7 @@ namespace CookieTruck
 
         /// <summary>
         /// This runs every physics tick, so each call shifts by at most one gear. The downshift
-        /// branch fires whenever the speed is above the threshold and the rpm is below the shift
-        /// point.
+        /// branch fires once the truck has come to rest, below the stop speed.
         /// </summary>
         private void UpdateGear(float speed, float rpm)
         {
@@ -184,7 +185,7 @@ namespace CookieTruck
                 
             }
             // 降档逻辑
-            else if (speed > STOP_SPEED_THRESHOLE  && currentGear当前档位 > 1)
+            else if (speed < STOP_SPEED_THRESHOLE  && currentGear当前档位 > 1)
             {
                 currentGear当前档位--;
             }
