@@ -423,7 +423,22 @@ namespace Wild
         /// </summary>
         private bool CheckWheelsStatus(bool isMoving)
         {
-            return false;
+            bool hasDust = UpdateWheelDust(wheelConfig.frontLeft, particleEffects.frontLeftDust, isMoving);
+            hasDust |= UpdateWheelDust(wheelConfig.frontRight, particleEffects.frontRightDust, isMoving);
+            hasDust |= UpdateWheelDust(wheelConfig.rearLeft, particleEffects.rearLeftDust, isMoving);
+            hasDust |= UpdateWheelDust(wheelConfig.rearRight, particleEffects.rearRightDust, isMoving);
+            return hasDust;
+        }
+
+        /// <summary>
+        /// 打滑、漂移或抱死时播放该车轮的扬尘，否则停止
+        /// </summary>
+        private bool UpdateWheelDust(WheelCollider wheel, ParticleSystem dust, bool isMoving)
+        {
+            bool kicksDust = IsWheelSlipping(wheel) || IsWheelDrifting(wheel) || IsWheelBraking(wheel, isMoving);
+            if (kicksDust && !dust.isPlaying) dust.Play();
+            else if (!kicksDust && dust.isPlaying) dust.Stop();
+            return kicksDust;
         }
         // endregion
 
