@@ -184,11 +184,11 @@ public class Host
 
     static string Names(IEnumerable<string> names) => names.Any() ? string.Join(",", names) : "none";
 
-    object Call(string method) => controller.GetType().GetMethod(method)?.Invoke(controller, null);
+    public object Call(string method) => controller.GetType().GetMethod(method)?.Invoke(controller, null);
 
     // As Unity's deserializer does: a field found by its name (the truck's carry a label after it)
     // and type, private or not; a controller without such a field keeps its own.
-    static void Serialize(object target, string name, object value) =>
+    public static void Serialize(object target, string name, object value) =>
         Fields(target).FirstOrDefault(f => f.Name.StartsWith(name) && f.FieldType.IsInstanceOfType(value))
             ?.SetValue(target, value);
 
