@@ -33,7 +33,7 @@ public class WildTests
             .Where(f => f.position.z < 0).Select(f => f.force).ToArray();
 
         host.Play("1 1 0 300");
-        Assert.All(RearForces(), f => Near(Vector3.zero, f));
+        Assert.All(RearForces(), f => Near(new Vector3(), f));
         SetTravel(host.wheels[2], 0.8f);
         SetTravel(host.wheels[3], 0.4f);
         host.Play("1 1 0 300");
