@@ -44,11 +44,13 @@ public class CarTests
             return host.wheels[drivenWheel].motorTorque;
         }
         Near(175, Torque("1 1 0 300"));
-        if (host.Call("GetRPM") is float rpm) Near(300 * 3.5f * 4 / (2 * Mathf.PI), rpm);
-        // At 4000 wheel rpm the engine passes 5000 in first and second gear, not in third.
-        Near(110, Torque("1 1 0 4000"));
-        Near(75, Torque("1 1 0 4000"));
-        Near(75, Torque("5 1 0 4000"));
+        if (host.Call("GetRPM") is float rpm) Near(300 * 3.5f * 4, rpm);
+        // Wheel rpm is per minute already: the engine passes 5000 at 400 (53 km/h) in first,
+        // at 600 in second, not in third.
+        Near(110, Torque("1 1 0 400"));
+        Near(110, Torque("5 1 0 400"));
+        Near(75, Torque("1 1 0 600"));
+        Near(75, Torque("5 1 0 600"));
         Near(75, Torque("5 1 0 300"));
         Near(110, Torque("1 1 0 0"));
         Near(175, Torque("1 1 0 0"));

@@ -94,8 +94,8 @@ public class WildTests
             return host.exhaust.emission.rateOverTimeMultiplier;
         }
         Assert.Equal(0, Exhaust("5 0 0 0"));
-        // emissionMultiplierIdle 1 .. emissionMultiplierMax 5 over 0 .. 4000 rpm, clamped.
-        Near(1 + 4 * 668.45f / 4000, Exhaust("1 1 0 300"));
+        // emissionMultiplierIdle 1 .. emissionMultiplierMax 5 over idleRPM 800 .. 4000 rpm, clamped.
+        Near(1 + 4 * (200 * 3.5f * 4 - 800) / 3200, Exhaust("1 1 0 200"));
         Near(5, Exhaust("1 1 0 20000"));
         Near(1, Exhaust("1 0 0 0"));
     }

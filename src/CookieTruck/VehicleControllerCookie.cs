@@ -306,7 +306,7 @@ namespace CookieTruck
             const float differentialRatio = 4f;
             // Uses the same clamped gear index as the drive torque, so an out-of-range gear never
             // indexes past the array.
-            return wheel.rpm * gearRatios[Mathf.Clamp(currentGear当前档位- 1, 0, gearRatios.Length -1)] * differentialRatio / (2*Mathf.PI);
+            return wheel.rpm * gearRatios[Mathf.Clamp(currentGear当前档位- 1, 0, gearRatios.Length -1)] * differentialRatio;
         }
 
         private void UpdateWheelVisuals()
@@ -347,8 +347,8 @@ namespace CookieTruck
             float leftRad = wheelConfig.frontLeft左前.steerAngle * Mathf.Deg2Rad;
             float rightRad = wheelConfig.frontRight右前.steerAngle * Mathf.Deg2Rad;
             
-            Vector3 leftDir = new Vector3(Mathf.Sin(leftRad), 0, Mathf.Cos(leftRad));
-            Vector3 rightDir = new Vector3(Mathf.Sin(rightRad), 0, Mathf.Cos(rightRad));
+            Vector3 leftDir = transform.rotation * new Vector3(Mathf.Sin(leftRad), 0, Mathf.Cos(leftRad));
+            Vector3 rightDir = transform.rotation * new Vector3(Mathf.Sin(rightRad), 0, Mathf.Cos(rightRad));
             
 
             Gizmos.DrawRay(wheelConfig.frontLeft左前.transform.position, leftDir);

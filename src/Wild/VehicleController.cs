@@ -167,9 +167,9 @@ namespace Wild
         private float CalculateRPM(WheelCollider wheel)
         {
             const float wheelFinalDriveRatio = 4;
-            // Engine RPM = wheel rpm × gear ratio × final drive 4 / 2π, e.g. 500 × 3 × 4 / 6.283 ≈
-            // 955. gearRatios must hold at least one entry for this index to be valid.
-            return wheel.rpm * gearRatios[Mathf.Clamp(currentGear - 1, 0, gearRatios.Length - 1)] * wheelFinalDriveRatio / (2 * Mathf.PI);
+            // Engine RPM = wheel rpm × gear ratio × final drive 4, e.g. 500 × 3 × 4 = 6000.
+            // gearRatios must hold at least one entry for this index to be valid.
+            return wheel.rpm * gearRatios[Mathf.Clamp(currentGear - 1, 0, gearRatios.Length - 1)] * wheelFinalDriveRatio;
         }
 
         #region 动力系统
@@ -513,11 +513,10 @@ namespace Wild
             
             Gizmos.color = Color.red;
             float angle = wheelConfig.frontLeft.steerAngle * Mathf.Deg2Rad;
-            // The rays are built on world X/Z from the steer angle alone, so they match the wheels
-            // only while the body faces world +Z.
-            Vector3 directionLeft = new Vector3(Mathf.Sin(angle), 0, Mathf.Cos(angle));
+            // The rays are built from the steer angle in the body's frame, so they turn with it.
+            Vector3 directionLeft = transform.rotation * new Vector3(Mathf.Sin(angle), 0, Mathf.Cos(angle));
             angle = wheelConfig.frontRight.steerAngle * Mathf.Deg2Rad;
-            Vector3 directionRight = new Vector3(Mathf.Sin(angle), 0, Mathf.Cos(angle));
+            Vector3 directionRight = transform.rotation * new Vector3(Mathf.Sin(angle), 0, Mathf.Cos(angle));
             
             Gizmos.DrawRay(wheelConfig.frontLeft.transform.position, directionLeft);
             Gizmos.DrawRay(wheelConfig.frontRight.transform.position, directionRight);

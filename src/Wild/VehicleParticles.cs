@@ -35,7 +35,7 @@ namespace Wild
             float emission = Mathf.Lerp(
                 emissionMultiplierIdle,
                 emissionMultiplierMax,
-                Mathf.Clamp01(currentRPM / maxRPM)  // 使用可调的RPM阈值
+                Mathf.Clamp01((currentRPM - idleRPM) / (maxRPM - idleRPM))  // 使用可调的RPM阈值
             );
 
             // 应用到粒子系统

@@ -213,8 +213,8 @@ namespace Wild.Tutorial202
             float angleLeft = wheelConfig.frontLeft.steerAngle * Mathf.Deg2Rad;
             float angleRight = wheelConfig.frontRight.steerAngle * Mathf.Deg2Rad;
             
-            Vector3 leftSteerDir = new Vector3(Mathf.Sin(angleLeft), 0, Mathf.Cos(angleLeft));
-            Vector3 rightSteerDir = new Vector3(Mathf.Sin(angleRight), 0, Mathf.Cos(angleRight));
+            Vector3 leftSteerDir = transform.rotation * new Vector3(Mathf.Sin(angleLeft), 0, Mathf.Cos(angleLeft));
+            Vector3 rightSteerDir = transform.rotation * new Vector3(Mathf.Sin(angleRight), 0, Mathf.Cos(angleRight));
             
             Gizmos.DrawRay(wheelConfig.frontLeft.transform.position, leftSteerDir);
             Gizmos.DrawRay(wheelConfig.frontRight.transform.position, rightSteerDir);

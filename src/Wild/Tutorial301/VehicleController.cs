@@ -219,8 +219,8 @@ namespace Wild.Tutorial301
         private float CalculateRPM(WheelCollider wheel)
         {
             float finalGearRatio = 4.0f;
-            // Wheel at 300 rpm in a gear of ratio 3: 300 * 3 * 4 / 6.283 ≈ 573.
-            return wheel.rpm * gearRatios[Mathf.Clamp(currentGear - 1, 0, gearRatios.Length - 1)] * finalGearRatio / (Mathf.PI * 2);
+            // Wheel at 300 rpm in a gear of ratio 3: 300 * 3 * 4 = 3600.
+            return wheel.rpm * gearRatios[Mathf.Clamp(currentGear - 1, 0, gearRatios.Length - 1)] * finalGearRatio;
         }
 
         private void UpdateWheelVisuals()
@@ -261,8 +261,8 @@ namespace Wild.Tutorial301
             float angleLeft = wheelConfig.frontLeft.steerAngle * Mathf.Deg2Rad;
             float angleRight = wheelConfig.frontRight.steerAngle * Mathf.Deg2Rad;
             
-            Vector3 leftSteerDir = new Vector3(Mathf.Sin(angleLeft), 0, Mathf.Cos(angleLeft));
-            Vector3 rightSteerDir = new Vector3(Mathf.Sin(angleRight), 0, Mathf.Cos(angleRight));
+            Vector3 leftSteerDir = transform.rotation * new Vector3(Mathf.Sin(angleLeft), 0, Mathf.Cos(angleLeft));
+            Vector3 rightSteerDir = transform.rotation * new Vector3(Mathf.Sin(angleRight), 0, Mathf.Cos(angleRight));
             
             Gizmos.DrawRay(wheelConfig.frontLeft.transform.position, leftSteerDir);
             Gizmos.DrawRay(wheelConfig.frontRight.transform.position, rightSteerDir);

@@ -292,8 +292,8 @@ namespace Wild.Tutorial302
         private float CalculateRPM(WheelCollider wheel)
         {
             const float wheelFinalDriveRatio = 4;
-            // Wheel rpm × gear ratio × 4 / 2π. gearRatios must hold at least one entry.
-            return wheel.rpm * gearRatios[Mathf.Clamp(currentGear - 1, 0, gearRatios.Length - 1)] * wheelFinalDriveRatio / (2 * Mathf.PI);
+            // Wheel rpm × gear ratio × 4. gearRatios must hold at least one entry.
+            return wheel.rpm * gearRatios[Mathf.Clamp(currentGear - 1, 0, gearRatios.Length - 1)] * wheelFinalDriveRatio;
         }
         
         #endregion
@@ -336,10 +336,10 @@ namespace Wild.Tutorial302
             
             Gizmos.color = Color.red;
             float angle = wheelConfig.frontLeft.steerAngle * Mathf.Deg2Rad;
-            // The directions use world X/Z and ignore the body's yaw.
-            Vector3 directionLeft = new Vector3(Mathf.Sin(angle), 0, Mathf.Cos(angle));
+            // The directions are in the body's frame and turn with its yaw.
+            Vector3 directionLeft = transform.rotation * new Vector3(Mathf.Sin(angle), 0, Mathf.Cos(angle));
             angle = wheelConfig.frontRight.steerAngle * Mathf.Deg2Rad;
-            Vector3 directionRight = new Vector3(Mathf.Sin(angle), 0, Mathf.Cos(angle));
+            Vector3 directionRight = transform.rotation * new Vector3(Mathf.Sin(angle), 0, Mathf.Cos(angle));
             
             Gizmos.DrawRay(wheelConfig.frontLeft.transform.position, directionLeft);
             Gizmos.DrawRay(wheelConfig.frontRight.transform.position, directionRight);
