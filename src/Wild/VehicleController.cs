@@ -329,19 +329,19 @@ namespace Wild
         
             if (steerAngle > 0) // 右转
             {
-                float leftAngle = Mathf.Rad2Deg * Mathf.Atan(wheelBase / (turnRadius - trackWidth/2));
-                float rightAngle = Mathf.Rad2Deg * Mathf.Atan(wheelBase / (turnRadius + trackWidth/2));
-                // The local named leftAngle holds the inner (R − track/2) result. It goes to the
-                // right wheel, which is the inner one in a right turn.
-                return (rightAngle, leftAngle);
+                float innerAngle = Mathf.Rad2Deg * Mathf.Atan(wheelBase / (turnRadius - trackWidth/2));
+                float outerAngle = Mathf.Rad2Deg * Mathf.Atan(wheelBase / (turnRadius + trackWidth/2));
+                // The inner (R − track/2) angle goes to the right wheel, which is the inner one in
+                // a right turn.
+                return (outerAngle, innerAngle);
             }
             else // 左转
             {
-                float rightAngle = Mathf.Rad2Deg * Mathf.Atan(wheelBase / (turnRadius - trackWidth/2));
-                float leftAngle = Mathf.Rad2Deg * Mathf.Atan(wheelBase / (turnRadius + trackWidth/2));
+                float innerAngle = Mathf.Rad2Deg * Mathf.Atan(wheelBase / (turnRadius - trackWidth/2));
+                float outerAngle = Mathf.Rad2Deg * Mathf.Atan(wheelBase / (turnRadius + trackWidth/2));
                 // Both angles are negated for a left turn, and the larger inner angle goes to the
                 // left wheel.
-                return (-rightAngle, -leftAngle);
+                return (-innerAngle, -outerAngle);
             }
         }
         #endregion

@@ -267,17 +267,16 @@ namespace Wild.Tutorial302
         
             if (steerAngle > 0) // 右转
             {
-                float leftAngle = Mathf.Rad2Deg * Mathf.Atan(wheelBase / (turnRadius - trackWidth/2));
-                float rightAngle = Mathf.Rad2Deg * Mathf.Atan(wheelBase / (turnRadius + trackWidth/2));
-                // The local leftAngle holds the inner result and goes to the right wheel, the
-                // inner one in a right turn.
-                return (rightAngle, leftAngle);
+                float innerAngle = Mathf.Rad2Deg * Mathf.Atan(wheelBase / (turnRadius - trackWidth/2));
+                float outerAngle = Mathf.Rad2Deg * Mathf.Atan(wheelBase / (turnRadius + trackWidth/2));
+                // The inner angle goes to the right wheel, the inner one in a right turn.
+                return (outerAngle, innerAngle);
             }
             else // 左转
             {
-                float rightAngle = Mathf.Rad2Deg * Mathf.Atan(wheelBase / (turnRadius - trackWidth/2));
-                float leftAngle = Mathf.Rad2Deg * Mathf.Atan(wheelBase / (turnRadius + trackWidth/2));
-                return (-rightAngle, -leftAngle);
+                float innerAngle = Mathf.Rad2Deg * Mathf.Atan(wheelBase / (turnRadius - trackWidth/2));
+                float outerAngle = Mathf.Rad2Deg * Mathf.Atan(wheelBase / (turnRadius + trackWidth/2));
+                return (-innerAngle, -outerAngle);
             }
         }
         #endregion
