@@ -25,7 +25,7 @@ namespace CookieTruck
         [SerializeField] private float[] gearRatios;
         [SerializeField] private float gearRatioReverse;
         [SerializeField] private int currentGear当前档位 = 1;
-        [SerializeField] private const float STOP_SPEED_THRESHOLE = 1f;
+        [SerializeField] private const float STOP_SPEED_THRESHOLD = 1f;
 
 
         [Header("转向系统")]
@@ -94,7 +94,7 @@ namespace CookieTruck
         {
             // Key reads sit in Update, because GetKeyDown can be missed in FixedUpdate. The
             // handbrake writes brakeTorque on every frame and overrides any other value.
-            HandBreaking();
+            HandBraking();
             ChangeAllWheelDrive();
 
         }
@@ -116,7 +116,7 @@ namespace CookieTruck
 
         }
 
-        private void HandBreaking()
+        private void HandBraking()
         {
             // 检测手刹输入
             if (Input.GetKey(KeyCode.Space))
@@ -185,7 +185,7 @@ namespace CookieTruck
                 
             }
             // 降档逻辑
-            else if (speed < STOP_SPEED_THRESHOLE  && currentGear当前档位 > 1)
+            else if (speed < STOP_SPEED_THRESHOLD  && currentGear当前档位 > 1)
             {
                 currentGear当前档位--;
             }
