@@ -319,11 +319,7 @@ namespace CookieTruck
 
         private void UpdateWheelPose(WheelCollider collider, Transform transform, bool flip = false)
         {
-            Vector3 pos = transform.position;
-            Quaternion rot = transform.rotation;
-            // GetWorldPose overwrites both values, so the initial reads only satisfy the out
-            // parameters.
-            collider.GetWorldPose(out pos, out rot);
+            collider.GetWorldPose(out Vector3 pos, out Quaternion rot);
             if (flip) rot *= Quaternion.Euler(0, 180, 0);
             
             transform.position = pos;

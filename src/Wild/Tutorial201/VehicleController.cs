@@ -131,9 +131,7 @@ namespace Wild.Tutorial201
 
             private void UpdateWheelPose(WheelCollider collider, Transform transform, bool flip = false)
             {
-                Vector3 position = transform.position;
-                Quaternion rotation = transform.rotation;
-                collider.GetWorldPose(out position, out rotation);
+                collider.GetWorldPose(out Vector3 position, out Quaternion rotation);
             
                 if (flip)
                 {

@@ -233,9 +233,7 @@ namespace Wild.Tutorial301
 
         private void UpdateWheelPose(WheelCollider collider, Transform transform, bool flip = false)
         {
-            Vector3 position = transform.position;
-            Quaternion rotation = transform.rotation;
-            collider.GetWorldPose(out position, out rotation);
+            collider.GetWorldPose(out Vector3 position, out Quaternion rotation);
             
             if (flip)
             {
