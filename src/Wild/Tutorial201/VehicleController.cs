@@ -88,10 +88,9 @@ namespace Wild.Tutorial201
 
             private void ApplyDriveForce(float throttle)
             {
-                float torque = 0f;
                 // Axis -1..1 times motorForce 50 times 5 gives up to ±250 per driven wheel;
                 // all-wheel drive puts that same value on all four.
-                torque = throttle * 5;
+                float torque = throttle * 5;
 
                 if (enableAllWheelDrive)
                 {

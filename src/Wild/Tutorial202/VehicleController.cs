@@ -103,10 +103,9 @@ namespace Wild.Tutorial202
         private void ApplyDriveForce(float throttle)
         {
             //前进是正数，后退是负数
-            float torque = 0f;
             // Axis -1..1 times motorForce 50 times 5 gives up to ±250 per driven wheel; all-wheel
             // drive puts that same value on all four.
-            torque = throttle *5;
+            float torque = throttle *5;
             
             if (enableAllWheelDrive)
             {
